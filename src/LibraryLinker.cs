@@ -10,7 +10,7 @@ namespace CybeVik
 
     internal class LibraryLinker
     {
-        private MainWindow mainWindow;
+        private ILogger mainWindow;
         private string LordevelAppDir = "";
         private string NativeAppDir = "";
         private string LordevelAppName = "";
@@ -26,7 +26,7 @@ namespace CybeVik
         /// </summary>
         string BuildChangesStarted = "<!-- LordevelLibrary Build Changes  -->";
         string BuildChangesEnded = "<!-- LordevelLibrary Build Changes Done  -->";
-        public LibraryLinker(MainWindow mainWindow)
+        public LibraryLinker(ILogger mainWindow)
         {
             this.mainWindow = mainWindow;
         }
