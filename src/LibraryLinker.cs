@@ -222,7 +222,7 @@ namespace CybeVik
                 {
                     groupItems.AppendLine("<ItemGroup>");
                     //get's the dependencies if the json collection and parse them as string
-                    foreach (string dependency in result["dependencies"].ToString().Replace("{", "").Replace("}", "").Split(','))
+                    foreach (string dependency in result["dependencies"].ToString().Replace("{", "").Replace("}", "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
                     {
                         string[] singleDep = dependency.Split(':');
                         string reference = singleDep[0].Trim();
