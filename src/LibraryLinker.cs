@@ -172,6 +172,14 @@ namespace CybeVik
                 LogMessage("Exception occured " + ex.Message);
             }
         }
+        /// <summary>
+        /// Escapes MSBuild's special characters as %xx and then XML's, so a path is read back
+        /// from the project file as it is.
+        /// </summary>
+        private static string EscapeForCsproj(string path)
+        {
+            return System.Security.SecurityElement.Escape(path.Replace("%", "%25").Replace("$", "%24").Replace("@", "%40").Replace("'", "%27").Replace(";", "%3B").Replace("?", "%3F").Replace("*", "%2A"));
+        }
         private void LogMessage(string message)
         {
             mainWindow.Log(message);
@@ -200,9 +208,9 @@ namespace CybeVik
                         // Repoints hint paths under the library folder. For example,
                         // "References\$(Platform)\$(Configuration)\x.dll" becomes
                         // "ZApp\References\$(Platform)\$(Configuration)\x.dll".
-                        ItemGroupStr = ItemGroupStr.Replace(referenceFolderPath, LordevelAppName + Path.DirectorySeparatorChar + referenceFolderPath);
+                        ItemGroupStr = ItemGroupStr.Replace(referenceFolderPath, EscapeForCsproj(LordevelAppName) + Path.DirectorySeparatorChar + referenceFolderPath);
                         referenceFolderPath = "FFIRefs\\";
-                        updatedLines = ItemGroupStr.Replace(referenceFolderPath, LordevelAppName + Path.DirectorySeparatorChar + referenceFolderPath);
+                        updatedLines = ItemGroupStr.Replace(referenceFolderPath, EscapeForCsproj(LordevelAppName) + Path.DirectorySeparatorChar + referenceFolderPath);
                         updatedLines += ItemGroupEndStr;
                     }
                 }
@@ -271,7 +279,7 @@ namespace CybeVik
                 groupItems.AppendLine("<PropertyGroup>");
                 // Puts the library's SDK folder ahead of the existing root so the SDK resolves
                 // from there.
-                groupItems.AppendLine("<SDKReferenceDirectoryRoot>" + LordevelAppDir + Path.DirectorySeparatorChar + "CustomExtensionsSDKs;$(SDKReferenceDirectoryRoot)</SDKReferenceDirectoryRoot>");
+                groupItems.AppendLine("<SDKReferenceDirectoryRoot>" + EscapeForCsproj(LordevelAppDir + Path.DirectorySeparatorChar + "CustomExtensionsSDKs") + ";$(SDKReferenceDirectoryRoot)</SDKReferenceDirectoryRoot>");
                 groupItems.AppendLine("</PropertyGroup>");
             }
             return groupItems.ToString();
@@ -414,8 +422,8 @@ namespace CybeVik
                                           originalFileLocation.Substring(LordevelAppDir.Length + 1);
 
                     string strAppend = "";
-                    strAppend += "<Content Include=\"" + originalFileLocation + "\">";
-                    strAppend += Environment.NewLine + "<Link>" + relativePath + "</Link>";
+                    strAppend += "<Content Include=\"" + EscapeForCsproj(originalFileLocation) + "\">";
+                    strAppend += Environment.NewLine + "<Link>" + EscapeForCsproj(relativePath) + "</Link>";
                     strAppend += Environment.NewLine + "<CopyToOutputDirectory>Always</CopyToOutputDirectory></Content>";
                     // Only .cs files under FFICode are compiled; everything else is content.
                     if (foderPath.EndsWith("FFICode") && destinationFile.FullName.EndsWith(".cs"))
