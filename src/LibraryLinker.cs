@@ -10,7 +10,7 @@ namespace CybeVik
 
     internal class LibraryLinker
     {
-        private ILogger mainWindow;
+        private ILogger logger;
         private string LordevelAppDir = "";
         private string NativeAppDir = "";
         private string LordevelAppName = "";
@@ -26,9 +26,9 @@ namespace CybeVik
         /// </summary>
         string BuildChangesStarted = "<!-- LordevelLibrary Build Changes  -->";
         string BuildChangesEnded = "<!-- LordevelLibrary Build Changes Done  -->";
-        public LibraryLinker(ILogger mainWindow)
+        public LibraryLinker(ILogger logger)
         {
-            this.mainWindow = mainWindow;
+            this.logger = logger;
         }
         private string NativeLordevelFolderPath
         {
@@ -182,7 +182,7 @@ namespace CybeVik
         }
         private void LogMessage(string message)
         {
-            mainWindow.Log(message);
+            logger.Log(message);
         }
         /// <summary>
         /// Takes everything from the DatabaseManager reference up to the next &lt;/ItemGroup&gt; in
