@@ -288,22 +288,22 @@ namespace CybeVik
         /// Returns "" when there is no start marker, and callers read "" as "nothing to remove". If
         /// the end marker is missing, the cut runs to the end of the text.
         /// </summary>
-        private string UnlinkExistingEntries(string nativeappcspojContent)
+        private string UnlinkExistingEntries(string nativeAppCsprojContent)
         {
             string updatedLines = "";
-            if (!string.IsNullOrEmpty(nativeappcspojContent))
+            if (!string.IsNullOrEmpty(nativeAppCsprojContent))
             {
-                int LineIndex = nativeappcspojContent.IndexOf(BuildChangesStarted);
+                int LineIndex = nativeAppCsprojContent.IndexOf(BuildChangesStarted);
                 if (LineIndex > 0)
                 {
-                    string linesToclean = nativeappcspojContent.Substring(LineIndex);
+                    string linesToclean = nativeAppCsprojContent.Substring(LineIndex);
                     int EndLineIndex = linesToclean.IndexOf(BuildChangesEnded);
                     if (EndLineIndex > 0)
                     {
                         linesToclean = linesToclean.Substring(0, EndLineIndex + BuildChangesEnded.Length);
                     }
-                    nativeappcspojContent = nativeappcspojContent.Replace(linesToclean, "");
-                    updatedLines = nativeappcspojContent;
+                    nativeAppCsprojContent = nativeAppCsprojContent.Replace(linesToclean, "");
+                    updatedLines = nativeAppCsprojContent;
                 }
             }
             return updatedLines;
@@ -391,17 +391,17 @@ namespace CybeVik
         /// FFIRefs are copied instead. Existing copies are never refreshed.
         /// </summary>
         private void LinkLordevelFilesToNative(
-            string foderPath,
+            string folderPath,
             string fileName = "*",
             SearchOption searchOption = SearchOption.TopDirectoryOnly)
         {
 
-            Array.ForEach(Directory.GetFiles(foderPath, fileName, searchOption),
+            Array.ForEach(Directory.GetFiles(folderPath, fileName, searchOption),
             (originalFileLocation) =>
             {
                 FileInfo originalFile = new FileInfo(originalFileLocation);
                 string tmpParentPath = NativeLordevelFolderPath;
-                if (foderPath.EndsWith("Assets"))
+                if (folderPath.EndsWith("Assets"))
                 {
                     tmpParentPath = NativeAppDir;
                 }
@@ -409,16 +409,16 @@ namespace CybeVik
                 // Assets map to the native root instead, so they land at C:\dev\NApp\Assets\...
                 FileInfo destinationFile = new FileInfo(originalFileLocation.Replace(LordevelAppDir, tmpParentPath));
 
-                if (!foderPath.EndsWith("References") && !foderPath.EndsWith("FFIRefs"))
+                if (!folderPath.EndsWith("References") && !folderPath.EndsWith("FFIRefs"))
                 {
                     // An asset already in the native project wins over the library's copy.
-                    if (foderPath.EndsWith("Assets") && destinationFile.Exists)
+                    if (folderPath.EndsWith("Assets") && destinationFile.Exists)
                     {
                         return;
                     }
                     // The +1 skips the separator after the source folder. The result is a link
                     // like "ZApp\AppCode\a.js", or "Assets\x.png" for assets.
-                    string relativePath = (!foderPath.EndsWith("Assets") ? LordevelAppName + Path.DirectorySeparatorChar : "") +
+                    string relativePath = (!folderPath.EndsWith("Assets") ? LordevelAppName + Path.DirectorySeparatorChar : "") +
                                           originalFileLocation.Substring(LordevelAppDir.Length + 1);
 
                     string strAppend = "";
@@ -426,7 +426,7 @@ namespace CybeVik
                     strAppend += Environment.NewLine + "<Link>" + EscapeForCsproj(relativePath) + "</Link>";
                     strAppend += Environment.NewLine + "<CopyToOutputDirectory>Always</CopyToOutputDirectory></Content>";
                     // Only .cs files under FFICode are compiled; everything else is content.
-                    if (foderPath.EndsWith("FFICode") && destinationFile.FullName.EndsWith(".cs"))
+                    if (folderPath.EndsWith("FFICode") && destinationFile.FullName.EndsWith(".cs"))
                     {
                         strAppend = strAppend.Replace("<Content", "<Compile").Replace("Content>", "Compile>");
                     }
