@@ -88,7 +88,7 @@ namespace CybeVik
                         LinkLordevelFilesToNative(folderpath, "*", SearchOption.AllDirectories);
                     }
                 }
-                string TargetString = "</ItemGroup>", containerEndString = "</Project>";
+                string ItemGroupEndStr = "</ItemGroup>", containerEndString = "</Project>";
 
 
                 string NativeAppCsproj = File.ReadAllText(NativeAppDir + Path.DirectorySeparatorChar + NativeAppName + ".csproj");
@@ -111,7 +111,7 @@ namespace CybeVik
                         // becomes its own ItemGroup after the file items.
                         string projectJsonToCsprojContent = ConvertProjectJsonToCsproj();
                         string dllReferences = AddDllReferences();
-                        lineToAdd += TargetString;
+                        lineToAdd += ItemGroupEndStr;
                         lineToAdd += projectJsonToCsprojContent;
                         lineToAdd += dllReferences;
                         lineToAdd += LoadSqliteRefs();
@@ -370,15 +370,15 @@ namespace CybeVik
                 int LineIndexLoad = NativeAppAppXamlCS.IndexOf("private void App_OnFFISetup(Framework.Core.EngineContext engine)");
                 if (LineIndexLoad > 0)
                 {
-                    string LineIndexEnd = NativeAppAppXamlCS.Substring(LineIndexLoad);
+                    string handlerText = NativeAppAppXamlCS.Substring(LineIndexLoad);
                     // Cuts to the first '}' after the declaration, so the whole handler is removed
                     // only when its body holds no inner braces.
-                    int lineToChange = LineIndexEnd.IndexOf("}");
-                    if (lineToChange > 0)
+                    int handlerEnd = handlerText.IndexOf("}");
+                    if (handlerEnd > 0)
                     {
-                        LineIndexEnd = LineIndexEnd.Substring(0, lineToChange + 1);
+                        handlerText = handlerText.Substring(0, handlerEnd + 1);
 
-                        NativeAppAppXamlCS = NativeAppAppXamlCS.Replace(LineIndexEnd, "");
+                        NativeAppAppXamlCS = NativeAppAppXamlCS.Replace(handlerText, "");
                         NativeAppAppXamlCS = NativeAppAppXamlCS.Replace("Framework.App.FrameworkApp.OnFFISetup += App_OnFFISetup;", "");
                         File.WriteAllText(NativeAppDir + Path.DirectorySeparatorChar + "App.xaml.cs", NativeAppAppXamlCS);
                     }
