@@ -107,13 +107,11 @@ namespace CybeVik
                         string lineToAdd = BuildChangesStarted + Environment.NewLine;
                         lineToAdd += "<ItemGroup>";
                         lineToAdd += fileReferences.ToString();
-                        // Both are computed here but appended after the closing tag, so each
-                        // becomes its own ItemGroup after the file items.
-                        string projectJsonToCsprojContent = ConvertProjectJsonToCsproj();
-                        string dllReferences = AddDllReferences();
                         lineToAdd += ItemGroupEndStr;
-                        lineToAdd += projectJsonToCsprojContent;
-                        lineToAdd += dllReferences;
+                        // Appended after the closing tag, so each becomes its own ItemGroup after
+                        // the file items.
+                        lineToAdd += ConvertProjectJsonToCsproj();
+                        lineToAdd += AddDllReferences();
                         lineToAdd += LoadSqliteRefs();
                         lineToAdd += Environment.NewLine + BuildChangesEnded + Environment.NewLine;
                         NativeAppCsproj = NativeAppCsproj.Insert(LineIndex, lineToAdd);
@@ -421,8 +419,7 @@ namespace CybeVik
                     string relativePath = (!folderPath.EndsWith("Assets") ? LordevelAppName + Path.DirectorySeparatorChar : "") +
                                           originalFileLocation.Substring(LordevelAppDir.Length + 1);
 
-                    string strAppend = "";
-                    strAppend += "<Content Include=\"" + EscapeForCsproj(originalFileLocation) + "\">";
+                    string strAppend = "<Content Include=\"" + EscapeForCsproj(originalFileLocation) + "\">";
                     strAppend += Environment.NewLine + "<Link>" + EscapeForCsproj(relativePath) + "</Link>";
                     strAppend += Environment.NewLine + "<CopyToOutputDirectory>Always</CopyToOutputDirectory></Content>";
                     // Only .cs files under FFICode are compiled; everything else is content.
